@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace PlugIn_Harmony
+{
+    public sealed class CapabilityListResult : Serialization<CapabilityListResult>
+    {
+        [JsonProperty("capabilityList")]
+        public object CapabilityList;
+    }
+}

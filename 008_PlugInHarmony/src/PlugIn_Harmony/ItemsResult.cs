@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace PlugIn_Harmony
+{
+    public sealed class ItemsResult : Serialization<ItemsResult>
+    {
+        [JsonProperty("items")]
+        public object Items;
+    }
+}

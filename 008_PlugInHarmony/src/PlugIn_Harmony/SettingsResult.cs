@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace PlugIn_Harmony
+{
+    public sealed class SettingsResult : Serialization<SettingsResult>
+    {
+        [JsonProperty("settings")]
+        public object Settings;
+    }
+}
