@@ -19,7 +19,7 @@ namespace PinVantageToolbarToast
     /// Wraps the payload of the "Calc-QuietPeriod" reply; only the "isQuietPeriod" field is read.
     /// </summary>
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public class QuietPeriodResponse : SerializeUtil.Serialization<QuietPeriodResponse>
+    public class QuietPeriodResponse : Evritra.VantageService.Utilities.SerializeUtil.Serialization<QuietPeriodResponse>
     {
         [JsonProperty("isQuietPeriod")]
         public bool IsQuietPeriod { get; set; }

@@ -5,7 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
 using Evritra.CertificateValidation;
-using Evritra.Vantage.RpcClient;
+using Evritra.Vantage;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Contract;
 

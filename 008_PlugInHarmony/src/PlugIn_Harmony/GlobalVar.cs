@@ -28,9 +28,9 @@ namespace PlugIn_Harmony
         static private int _TryPluginInvokeEx2 = 0;
 
         public static readonly string pluginMethodName_ = "HandleAppRequest";
-        public static string machineTypeBrand_ = IMCSubReader.MachineInforManager.GetMachineBrand();
-        public static string machineTypeSubBrand_ = IMCSubReader.MachineInforManager.GetMachineSubBrand();
-        public static string machineTypeFamilyName_ = IMCSubReader.MachineInforManager.GetMachineFamilyName();
+        public static string machineTypeBrand_ = PlugIn_Harmony.DependDlls.MachineInforManager.GetMachineBrand();
+        public static string machineTypeSubBrand_ = PlugIn_Harmony.DependDlls.MachineInforManager.GetMachineSubBrand();
+        public static string machineTypeFamilyName_ = PlugIn_Harmony.DependDlls.MachineInforManager.GetMachineFamilyName();
 
 
 

@@ -1,6 +1,6 @@
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using Evritra.VantageService.Utilities.SerializeUtil;
-using Evritra.VantageService.Utilities.LogUtil;
+using static Evritra.VantageService.Utilities.LogUtil;
 
 using VelraRo.Util;
 

@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using System.Xml;
 using Evritra.Modern.ImController.ImClient.Models;
 using Evritra.Modern.ImController.ImClient.Services;
-using Evritra.Modern.Utilities.GenericResult;
-using Evritra.Modern.Utilities.Loggers;
 using Evritra.Modern.Utilities.Services;
 
 namespace PlugIn_Harmony.DependDlls

@@ -77,5 +77,29 @@ namespace PlugIn_Harmony.DependDlls
 
         }
 
+        static internal String GetMachineFamilyName()
+        {
+            try
+            {
+                String infoStr = GetMachineInformation();
+
+                // 12 is the length of "<FamilyName>", so the slice starts just after the opening
+                // tag.
+                int s_index = infoStr.IndexOf("<FamilyName>") + 12;
+                int e_index = infoStr.IndexOf("</FamilyName>");
+                if (s_index > 0 && e_index > s_index)
+                {
+                    return infoStr.Substring(s_index, e_index - s_index);
+                }
+                else
+                {
+                    return "Error:" + infoStr;
+                }
+            }
+            catch (Exception ex)
+            {
+                return "Error:" + ex.Message;
+            }
+        }
     }
 }

@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Windows.System.UserProfile;
 using Evritra.VantageService.Utilities.DeviceInformation;
-using Evritra.VantageService.Utilities.DeviceUtilities;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.DeviceInformation.Smbios;
 using Smbios = Evritra.VantageService.Utilities.DeviceInformation.Smbios;

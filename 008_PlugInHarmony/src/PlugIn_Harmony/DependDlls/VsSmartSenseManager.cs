@@ -2,7 +2,7 @@ using Evritra.Modern.ImController.ImClient;
 using Evritra.Modern.Utilities;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Contract;
-using Evritra.Vantage.RpcClient;
+using Evritra.Vantage;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

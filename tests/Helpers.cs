@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Evritra.Tests
+{
+    /// <summary>
+    /// Sets registry values for one test and puts back what was there before when disposed.
+    /// </summary>
+    public sealed class RegistryScope : IDisposable
+    {
+        private readonly List<Action> _undo = new List<Action>();
+
+        public RegistryScope Set(RegistryKey hive, string path, string name, object value, RegistryValueKind kind = RegistryValueKind.String)
+        {
+            // The topmost key of the path that is missing goes again, with all below it.
+            string[] parts = path.Split('\\');
+            for (int i = 1; i <= parts.Length; i++)
+            {
+                string prefix = string.Join("\\", parts.Take(i));
+                using (var existing = hive.OpenSubKey(prefix))
+                {
+                    if (existing == null)
+                    {
+                        _undo.Add(() => hive.DeleteSubKeyTree(prefix, false));
+                        break;
+                    }
+                }
+            }
+            using (var key = hive.CreateSubKey(path))
+            {
+                object old = key.GetValue(name);
+                RegistryValueKind oldKind = old == null ? kind : key.GetValueKind(name);
+                _undo.Add(() =>
+                {
+                    using (var k = hive.CreateSubKey(path))
+                    {
+                        if (old == null) k.DeleteValue(name, false); else k.SetValue(name, old, oldKind);
+                    }
+                });
+                if (value == null) key.DeleteValue(name, false); else key.SetValue(name, value, kind);
+                key.Flush();
+            }
+            return this;
+        }
+
+        public void Dispose()
+        {
+            for (int i = _undo.Count - 1; i >= 0; i--)
+            {
+                _undo[i]();
+            }
+        }
+    }
+
+    /// <summary>Reads the lines a stand-in outbox got after this object was made.</summary>
+    public sealed class Outbox
+    {
+        private readonly string _path;
+        private readonly long _start;
+
+        public Outbox(params string[] parts)
+        {
+            _path = Path.Combine(new[] { Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Evritra" }.Concat(parts).ToArray());
+            _start = File.Exists(_path) ? new FileInfo(_path).Length : 0;
+        }
+
+        public static Outbox Telemetry() => new Outbox("Telemetry", "events.jsonl");
+
+        public List<JObject> NewLines()
+        {
+            if (!File.Exists(_path)) return new List<JObject>();
+            using (var stream = new FileStream(_path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(_start, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd().Split('\n').Where(l => l.Trim() != "").Select(JObject.Parse).ToList();
+            }
+        }
+
+        /// <summary>Waits up to five seconds for at least count new lines.</summary>
+        public List<JObject> WaitFor(int count)
+        {
+            for (int i = 0; i < 50 && NewLines().Count < count; i++) Thread.Sleep(100);
+            return NewLines();
+        }
+    }
+
+    public static class Programs
+    {
+        public static readonly string Root = FindRoot();
+
+        private static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Evritra.slnx"))) dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        private static string Configuration => new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')).Parent.Name;
+
+        public static string Exe(string part, string name) => Path.Combine(Root, part, "bin", Configuration, "net48", name + ".exe");
+
+        /// <summary>Runs a program of the project under Mono and gives its exit code and output.</summary>
+        public static (int ExitCode, string Output) Run(string part, string name, params string[] args)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + Exe(part, name) + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var process = Process.Start(info))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return (process.ExitCode, output);
+            }
+        }
+    }
+}
