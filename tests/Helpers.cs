@@ -93,6 +93,52 @@ namespace Evritra.Tests
         }
     }
 
+    /// <summary>
+    /// Keeps the stand-in device's data as it was: a test may change it through the device plugin.
+    /// Each test also starts with GlobalVar's route as a new process would read it.
+    /// </summary>
+    public class DeviceTest : IDisposable
+    {
+        public static readonly string DeviceFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Evritra", "Device");
+        private readonly string _copy = Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid());
+
+        public DeviceTest()
+        {
+            Copy(DeviceFolder, _copy);
+            ResetRoute();
+        }
+
+        public static void ResetRoute()
+        {
+            typeof(PlugIn_Harmony.GlobalVar).GetField("_FunctionInvokeIndex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0);
+        }
+
+        /// <summary>How a reply XML shows one setting's value.</summary>
+        public static string Setting(string key, string value) => $"key=\"{key}\">{value}</";
+
+        public static string DeviceFile(string contract, string command) => File.ReadAllText(Path.Combine(DeviceFolder, contract, command + ".xml"));
+
+        public virtual void Dispose()
+        {
+            Directory.Delete(DeviceFolder, true);
+            Copy(_copy, DeviceFolder);
+            Directory.Delete(_copy, true);
+        }
+
+        private static void Copy(string from, string to)
+        {
+            foreach (string dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(dir.Replace(from, to));
+            }
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                File.Copy(file, file.Replace(from, to), true);
+            }
+        }
+    }
+
     public static class Programs
     {
         public static readonly string Root = FindRoot();

@@ -1,7 +1,9 @@
 // Stand-in for the maker's ImController client: the contract request and broker response models,
-// the broker agent and the XML serializer. No ImController answers here.
+// the broker agent and the XML serializer. The broker hands each request to the stand-in device
+// plugin (stubs/DevicePlugin); its error reply gets a ResultCode other than 0.
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
@@ -63,7 +65,12 @@ namespace Evritra.Modern.ImController.ImClient.Services
     {
         public Task<BrokerResponseTask> MakeRequestAsync(ContractRequest request, Func<BrokerResponseTask, bool> responseFunction, CancellationToken cancellationToken)
         {
-            var task = new BrokerResponseTask { ResponseRetreivalTask = Task.FromResult<BrokerResponse>(null) };
+            var reply = new XmlDocument();
+            reply.LoadXml(new DevicePlugin.PluginEntry().HandleAppRequest(Evritra.Modern.Utilities.Services.Serializer.Serialize(request), null, null));
+            var error = (XmlElement)reply.SelectSingleNode("/ContractResponse/Error");
+            var task = new BrokerResponseTask { ContractResponse = new ContractResponse { Elements = reply.DocumentElement.ChildNodes.OfType<XmlElement>().ToArray() } };
+            var response = new BrokerResponse { Task = task, ResultCode = error == null ? 0 : int.Parse(error.GetAttribute("code")) };
+            task.ResponseRetreivalTask = Task.FromResult(response);
             return Task.FromResult(task);
         }
     }
