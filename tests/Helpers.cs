@@ -75,15 +75,26 @@ namespace Evritra.Tests
 
         public static Outbox Telemetry() => new Outbox("Telemetry", "events.jsonl");
 
-        public List<JObject> NewLines()
+        public static Outbox Launches() => new Outbox("Logs", "launches.log");
+
+        public string NewText()
         {
-            if (!File.Exists(_path)) return new List<JObject>();
+            if (!File.Exists(_path)) return "";
             using (var stream = new FileStream(_path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 stream.Seek(_start, SeekOrigin.Begin);
-                return new StreamReader(stream).ReadToEnd().Split('\n').Where(l => l.Trim() != "").Select(JObject.Parse).ToList();
+                return new StreamReader(stream).ReadToEnd();
             }
         }
+
+        /// <summary>Waits up to five seconds for at least count new lines, then gives the new text.</summary>
+        public string WaitForText(int count)
+        {
+            for (int i = 0; i < 50 && NewText().Count(c => c == '\n') < count; i++) Thread.Sleep(100);
+            return NewText();
+        }
+
+        public List<JObject> NewLines() => NewText().Split('\n').Where(l => l.Trim() != "").Select(JObject.Parse).ToList();
 
         /// <summary>Waits up to five seconds for at least count new lines.</summary>
         public List<JObject> WaitFor(int count)
@@ -137,6 +148,22 @@ namespace Evritra.Tests
                 File.Copy(file, file.Replace(from, to), true);
             }
         }
+    }
+
+    public static class Service
+    {
+        /// <summary>A request to the stand-in Vantage service, as the parts send it.</summary>
+        public static Evritra.VantageService.Utilities.Contract.Response Request(string contract, string command, string payload = "")
+        {
+            var request = new Evritra.VantageService.Utilities.Contract.Request { Contract = contract, Command = command, Payload = payload };
+            return Evritra.VantageService.Utilities.Contract.Response.FromJson(new Evritra.Vantage.RpcClient("tests").MakeRequest(request.ToJson()));
+        }
+
+        /// <summary>The OS version where Windows keeps it.</summary>
+        public static RegistryScope Os(string build) => new RegistryScope()
+            .Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", 10, RegistryValueKind.DWord)
+            .Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMinorVersionNumber", 0, RegistryValueKind.DWord)
+            .Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber", build);
     }
 
     public static class Programs

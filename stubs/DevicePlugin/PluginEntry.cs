@@ -2,8 +2,9 @@
 // stand-in device's data under CommonApplicationData\Evritra\Device\<Contract>\<Command>.xml:
 // a command with a file is answered with that file; a command without one that carries settings
 // (elements with a key attribute in its parameter) changes the value of those keys in the
-// contract's files, saves them and answers with the settings changed. Anything else, or a key the
-// device does not hold, gets <ContractResponse><Error code="404">...</Error></ContractResponse>.
+// contract's files (Capability files aside), saves them and answers with the settings changed.
+// Anything else, or a key the device does not hold, gets
+// <ContractResponse><Error code="404">...</Error></ContractResponse>.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -63,7 +64,7 @@ namespace DevicePlugin
 
         private static string Change(string folder, List<KeyValuePair<string, string>> settings)
         {
-            var files = Directory.GetFiles(folder, "*.xml").ToDictionary(path => path, path => { var doc = new XmlDocument(); doc.Load(path); return doc; });
+            var files = Directory.GetFiles(folder, "*.xml").Where(path => !Path.GetFileName(path).Contains("Capability")).ToDictionary(path => path, path => { var doc = new XmlDocument(); doc.Load(path); return doc; });
             var reply = new XmlDocument();
             reply.LoadXml("<ContractResponse><SettingsResponse><SettingList/></SettingsResponse></ContractResponse>");
             var touched = new HashSet<XmlDocument>();

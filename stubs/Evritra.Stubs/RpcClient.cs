@@ -1,5 +1,6 @@
-// Stand-in for the maker's RPC client of the Vantage service. No Vantage service answers here.
-using System;
+// Stand-in for the maker's RPC client of the Vantage service: hands the JSON request to the
+// stand-in service (VantageServiceHost) in the caller's process.
+using Evritra.Stubs;
 
 namespace Evritra.Vantage
 {
@@ -14,7 +15,7 @@ namespace Evritra.Vantage
 
         public string MakeRequest(string request, object progress = null, object cancel = null)
         {
-            throw new InvalidOperationException("no Vantage service answers");
+            return VantageServiceHost.Handle(request);
         }
     }
 }
