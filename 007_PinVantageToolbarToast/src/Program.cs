@@ -47,8 +47,30 @@ namespace PinVantageToolbarToast
         private static readonly string _ShowInTaskbar = "ShowInTaskbar";
         private static bool _IsNewWindowsOS = false;
 
+        /// <summary>
+        /// Queues the pin toast when the gauge is installed and the display rules allow it, then
+        /// counts the display. Arguments are ignored.
+        /// </summary>
         static void Main(string[] args)
         {
+            LogUtil.Logger.Setup("PinVantageToolbarToast");
+            _IsNewWindowsOS = IsNewWindowsOS();
+            if (!IsBGInstalled() || !IsValidToShowToast())
+            {
+                return;
+            }
+
+            if (SkipOOBEForNewOS())
+            {
+                WaitNewOSQuietTimeEnd();
+            }
+
+            // Raised before the display is counted, since it looks for a new-OS count of 0.
+            SetNewOsUpdateFlag();
+            if (ShowToastMessage())
+            {
+                UpdateRegDisplayInfo();
+            }
         }
 
         /// <summary>
