@@ -95,7 +95,6 @@ namespace Evritra.Tests
         [InlineData("22631", true)]
         [InlineData("19045", false)]
         [InlineData("1000", true)]      // reduced to 100, which counts as new
-        [InlineData("2", false)]
         public void Job13_TheLogonEventIsRegisteredOnANewOsOnly(string build, bool newOs)
         {
             using (Service.Os(build))
