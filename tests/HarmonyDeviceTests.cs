@@ -13,8 +13,6 @@ namespace Evritra.Tests
     {
         private readonly CContractInterface _contract = new CContractInterface();
 
-        private static string Capability(string key) => Setting(key, "True").Replace("Setting", "Capability");
-
         [Fact]
         public void Job18_AudioProfile()
         {

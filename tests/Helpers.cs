@@ -127,6 +127,9 @@ namespace Evritra.Tests
         /// <summary>How a reply XML shows one setting's value.</summary>
         public static string Setting(string key, string value) => $"key=\"{key}\">{value}</";
 
+        /// <summary>How a reply XML shows one supported capability.</summary>
+        public static string Capability(string key) => $"<Capability key=\"{key}\">True</";
+
         public static string DeviceFile(string contract, string command) => File.ReadAllText(Path.Combine(DeviceFolder, contract, command + ".xml"));
 
         public virtual void Dispose()
@@ -182,9 +185,12 @@ namespace Evritra.Tests
         public static string Exe(string part, string name) => Path.Combine(Root, part, "bin", Configuration, "net48", name + ".exe");
 
         /// <summary>Runs a program of the project under Mono and gives its exit code and output.</summary>
-        public static (int ExitCode, string Output) Run(string part, string name, params string[] args)
+        public static (int ExitCode, string Output) Run(string part, string name, params string[] args) => RunExe(Exe(part, name), args);
+
+        /// <summary>Runs an executable under Mono, as the start lines do, and gives its exit code and output.</summary>
+        public static (int ExitCode, string Output) RunExe(string exe, params string[] args)
         {
-            var info = new ProcessStartInfo("mono", "\"" + Exe(part, name) + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+            var info = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,

@@ -47,9 +47,7 @@ namespace Evritra.Tests
                 }
 
                 var launches = Outbox.Launches();
-                var info = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(folder, "ToolbarPinIcon.exe") + "\"") { UseShellExecute = false };
-                info.EnvironmentVariables["MONO_IOMAP"] = "all";
-                System.Diagnostics.Process.Start(info).WaitForExit();
+                Programs.RunExe(Path.Combine(folder, "ToolbarPinIcon.exe"));
                 return launches.WaitForText(trustedLibrary ? 1 : 0);
             }
             finally

@@ -46,7 +46,7 @@ namespace Evritra.Tests
         {
             string reply = RunAsWaitingProcess("Support", "SupportStateEvent", "TouchpadSupportState");
 
-            Assert.Contains(Setting("IsTouchPadSupported", "True").Replace("Setting", "Capability"), reply);
+            Assert.Contains(Capability("IsTouchPadSupported"), reply);
         }
 
         [Fact]
