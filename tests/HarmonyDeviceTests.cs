@@ -179,7 +179,7 @@ namespace Evritra.Tests
             _contract.SetPrivacyGuardOnPasswordStatus(1);
 
             string settings = _contract.GetPrivacyGuardStatus();
-            Assert.Contains(Setting("PrivacyGuard", "1"), settings);
+            Assert.Contains(Setting("PrivacyGuard", "True"), settings);
             Assert.Contains(Setting("PrivacyGuardOnPassword", "True"), settings);
         }
     }

@@ -167,9 +167,12 @@ namespace Evritra.Tests
             _contract.VsSetPrivacyGuardOnPasswordStatus(1, ref _response);
 
             Assert.Equal(1, _contract.VsGetPrivacyGuardStatus(ref on, ref onPassword, ref _response));
-            // The guard is written as "1" and read as on only for "true".
-            Assert.Equal(new[] { 0, 1 }, new[] { on, onPassword });
-            Assert.Contains("{\\\"key\\\":\\\"PrivacyGuard\\\",\\\"value\\\":\\\"1\\\"}", _response.Replace(" ", "").Replace("\\n", ""));
+            Assert.Equal(new[] { 1, 1 }, new[] { on, onPassword });
+
+            _contract.VsSetPrivacyGuardStatus(0, ref _response);
+
+            Assert.Equal(1, _contract.VsGetPrivacyGuardStatus(ref on, ref onPassword, ref _response));
+            Assert.Equal(0, on);
         }
 
         [Fact]

@@ -2,7 +2,8 @@
 // stand-in device's data under CommonApplicationData\Evritra\Device\<Contract>\<Command>.xml:
 // a command with a file is answered with that file; a command without one that carries settings
 // (elements with a key attribute in its parameter) changes the value of those keys in the
-// contract's files (Capability files aside), saves them and answers with the settings changed.
+// contract's files (Capability files aside), saves them and answers with the settings changed;
+// a key that holds True or False keeps that form when it is sent 1 or 0.
 // Anything else, or a key the device does not hold, gets
 // <ContractResponse><Error code="404">...</Error></ContractResponse>.
 using System;
@@ -75,7 +76,7 @@ namespace DevicePlugin
                 {
                     return Error($"the device holds no setting {setting.Key}");
                 }
-                held.ForEach(e => { e.InnerText = setting.Value; touched.Add(e.OwnerDocument); });
+                held.ForEach(e => { e.InnerText = AsHeld(e.InnerText, setting.Value); touched.Add(e.OwnerDocument); });
                 var changed = reply.CreateElement("Setting");
                 changed.SetAttribute("key", setting.Key);
                 changed.InnerText = setting.Value;
@@ -87,6 +88,9 @@ namespace DevicePlugin
             }
             return reply.OuterXml;
         }
+
+        /// <summary>A boolean setting keeps its form: 1 or 0 sent to a key that holds True or False is stored as True or False.</summary>
+        private static string AsHeld(string held, string sent) => bool.TryParse(held, out _) && (sent == "1" || sent == "0") ? (sent == "1").ToString() : sent;
 
         private static string Error(string text)
         {

@@ -111,7 +111,8 @@ namespace Evritra.Stubs
         /// <summary>
         /// The device's JSON data: calc answers the stored result of the payload's "var"; a command
         /// with a file answers that file; one that carries settings (objects with "key" and "value")
-        /// changes those keys in the contract's files, Capability files aside.
+        /// changes those keys in the contract's files, Capability files aside; a key that holds True
+        /// or False keeps that form when it is sent 1 or 0.
         /// </summary>
         private static Response FromDevice(string folder, Request request)
         {
@@ -151,7 +152,8 @@ namespace Evritra.Stubs
                 }
                 foreach (var h in held)
                 {
-                    h.Setting["value"] = setting["value"].DeepClone();
+                    string sent = setting["value"].ToString();
+                    h.Setting["value"] = bool.TryParse(h.Setting["value"].ToString(), out _) && (sent == "1" || sent == "0") ? new JValue((sent == "1").ToString()) : setting["value"].DeepClone();
                     touched.Add(h.File);
                 }
             }
