@@ -231,15 +231,13 @@ namespace Evritra.Tests
         [Fact]
         public void PluginInvokeEx_KeepsTheBrokerWhenNoKeyHoldsTheRoute()
         {
-            using (var key = Registry.CurrentUser.OpenSubKey(IndexKey))
+            using (new RegistryScope().Remove(Registry.CurrentUser, IndexKey))
             {
-                Assert.Null(key);
+                new BatteryManager().SetBatteryStorageModeEx(1);
+
+                Assert.StartsWith("<?xml", GetBacklight());
+                Assert.Null(Registry.CurrentUser.OpenSubKey(IndexKey));
             }
-
-            new BatteryManager().SetBatteryStorageModeEx(1);
-
-            Assert.StartsWith("<?xml", GetBacklight());
-            Assert.Null(Registry.CurrentUser.OpenSubKey(IndexKey));
         }
 
         private static BrokerResponse Send(string contract, string command)

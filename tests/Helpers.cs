@@ -13,13 +13,72 @@ using Xunit;
 namespace Evritra.Tests
 {
     /// <summary>
-    /// Sets registry values for one test and puts back what was there before when disposed.
+    /// Sets or removes registry values and keys for one test and puts back what was there before when disposed.
     /// </summary>
     public sealed class RegistryScope : IDisposable
     {
         private readonly List<Action> _undo = new List<Action>();
 
+        /// <summary>Sets a value, or holds it absent when value is null (a missing key stays missing).</summary>
         public RegistryScope Set(RegistryKey hive, string path, string name, object value, RegistryValueKind kind = RegistryValueKind.String)
+        {
+            MissingKeysGoAgain(hive, path);
+            using (var key = value == null ? hive.OpenSubKey(path, true) : hive.CreateSubKey(path))
+            {
+                if (key == null)
+                {
+                    return this;
+                }
+                object old = key.GetValue(name);
+                RegistryValueKind oldKind = old == null ? kind : key.GetValueKind(name);
+                _undo.Add(() =>
+                {
+                    using (var k = hive.CreateSubKey(path))
+                    {
+                        if (old == null) k.DeleteValue(name, false); else k.SetValue(name, old, oldKind);
+                    }
+                });
+                if (value == null) key.DeleteValue(name, false); else key.SetValue(name, value, kind);
+                key.Flush();
+            }
+            return this;
+        }
+
+        /// <summary>Removes a key with all below it; it comes back as it was.</summary>
+        public RegistryScope Remove(RegistryKey hive, string path)
+        {
+            MissingKeysGoAgain(hive, path);
+            using (var key = hive.OpenSubKey(path))
+            {
+                if (key != null)
+                {
+                    var restore = Save(key);
+                    _undo.Add(() =>
+                    {
+                        hive.DeleteSubKeyTree(path, false);
+                        using (var k = hive.CreateSubKey(path)) restore(k);
+                    });
+                }
+            }
+            hive.DeleteSubKeyTree(path, false);
+            return this;
+        }
+
+        private static Action<RegistryKey> Save(RegistryKey key)
+        {
+            var values = key.GetValueNames().Select(name => new { Name = name, Value = key.GetValue(name), Kind = key.GetValueKind(name) }).ToList();
+            var children = key.GetSubKeyNames().ToDictionary(name => name, name => { using (var child = key.OpenSubKey(name)) return Save(child); });
+            return target =>
+            {
+                values.ForEach(v => target.SetValue(v.Name, v.Value, v.Kind));
+                foreach (var child in children)
+                {
+                    using (var k = target.CreateSubKey(child.Key)) child.Value(k);
+                }
+            };
+        }
+
+        private void MissingKeysGoAgain(RegistryKey hive, string path)
         {
             // The topmost key of the path that is missing goes again, with all below it.
             string[] parts = path.Split('\\');
@@ -35,21 +94,6 @@ namespace Evritra.Tests
                     }
                 }
             }
-            using (var key = hive.CreateSubKey(path))
-            {
-                object old = key.GetValue(name);
-                RegistryValueKind oldKind = old == null ? kind : key.GetValueKind(name);
-                _undo.Add(() =>
-                {
-                    using (var k = hive.CreateSubKey(path))
-                    {
-                        if (old == null) k.DeleteValue(name, false); else k.SetValue(name, old, oldKind);
-                    }
-                });
-                if (value == null) key.DeleteValue(name, false); else key.SetValue(name, value, kind);
-                key.Flush();
-            }
-            return this;
         }
 
         public void Dispose()
@@ -106,12 +150,14 @@ namespace Evritra.Tests
 
     /// <summary>
     /// Keeps the stand-in device's data as it was: a test may change it through the device plugin.
-    /// Each test also starts with GlobalVar's route as a new process would read it.
+    /// Each test also starts with GlobalVar's route as a new process would read it, with no route
+    /// stored, and a route the test stores is undone.
     /// </summary>
     public class DeviceTest : IDisposable
     {
         public static readonly string DeviceFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Evritra", "Device");
         private readonly string _copy = Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid());
+        private readonly RegistryScope _route = new RegistryScope().Set(Registry.CurrentUser, @"Software\Evritra\BatteryGauge", "PluginInvokeIndex", null);
 
         public DeviceTest()
         {
@@ -134,6 +180,7 @@ namespace Evritra.Tests
 
         public virtual void Dispose()
         {
+            _route.Dispose();
             Directory.Delete(DeviceFolder, true);
             Copy(_copy, DeviceFolder);
             Directory.Delete(_copy, true);

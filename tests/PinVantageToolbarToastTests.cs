@@ -13,7 +13,9 @@ namespace Evritra.Tests
         private const string OfflineMessage = "529387D9-83A2-418E-90A7-3FBBF6E0A12D";
         private const string NewOsMessage = "7CC4E9F6-3753-5150-969D-242F57861FE6";
         private static readonly string MachineInformation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Evritra", "ImController", "shared", "MachineInformation.xml");
-        private readonly RegistryScope _registry = new RegistryScope().Set(Registry.ClassesRoot, @"CLSID\{E303DE81-073F-438A-B0D3-11C27526F607}", "", "BatteryGauge");
+        private const string GaugeClsid = @"CLSID\{E303DE81-073F-438A-B0D3-11C27526F607}";
+        // An old OS unless a test sets a new one.
+        private readonly RegistryScope _registry = Service.Os("19045").Set(Registry.ClassesRoot, GaugeClsid, "", "BatteryGauge");
 
         public PinVantageToolbarToastTests()
         {
@@ -71,7 +73,7 @@ namespace Evritra.Tests
         [Fact]
         public void Job17_NothingWithoutTheGauge()
         {
-            Registry.ClassesRoot.DeleteSubKeyTree(@"CLSID\{E303DE81-073F-438A-B0D3-11C27526F607}");
+            _registry.Remove(Registry.ClassesRoot, GaugeClsid);
 
             Assert.Null(Run());
             Assert.Null(Stored("DisplayTimes"));

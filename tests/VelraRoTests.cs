@@ -82,7 +82,7 @@ namespace Evritra.Tests
         [InlineData(null, RegistryValueKind.DWord, 0)]
         public void Job12_ShowInTaskbarAsTheRegistryContractReadsIt(object value, RegistryValueKind kind, int expected)
         {
-            using (new RegistryScope().Set(Registry.CurrentUser, @"SOFTWARE\Evritra\BatteryGauge", "ShowInTaskbar", value, kind))
+            using (new RegistryScope().Remove(Registry.ClassesRoot, GaugeClsid).Set(Registry.CurrentUser, @"SOFTWARE\Evritra\BatteryGauge", "ShowInTaskbar", value, kind))
             {
                 var status = JObject.Parse(Service.Request(Contract, "GetBatteryGaugeStatus").Payload);
 
