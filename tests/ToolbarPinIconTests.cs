@@ -63,6 +63,22 @@ namespace Evritra.Tests
         }
 
         [Fact]
+        public void Job42_AChangedShortcutIsNotStarted()
+        {
+            string shortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Evritra", "Vantage", "AddinData", "VelraRo", "x64", "ShowBatteryGauge.lnk");
+            byte[] trusted = File.ReadAllBytes(shortcut);
+            try
+            {
+                File.AppendAllText(shortcut, "# changed\n");
+                Assert.Equal("", RunPinFromCopy(trustedLibrary: true));
+            }
+            finally
+            {
+                File.WriteAllBytes(shortcut, trusted);
+            }
+        }
+
+        [Fact]
         public void Job42_AnUntrustedLibraryStartsNothing()
         {
             Assert.Equal("", RunPinFromCopy(trustedLibrary: false));

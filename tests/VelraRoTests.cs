@@ -12,6 +12,7 @@ namespace Evritra.Tests
         private const string Contract = "SystemManagement.BatteryGauge";
         private const string GaugeClsid = @"CLSID\{E303DE81-073F-438A-B0D3-11C27526F607}";
         private static readonly string EvmeLia = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Evritra", "Vantage", "Addins", "VelraRo", "1.0.0.0", "x64", "EvmeLia.dll");
+        private static readonly string ShowShortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Evritra", "Vantage", "AddinData", "VelraRo", "x64", "ShowBatteryGauge.lnk");
 
         private static (int ExitCode, string Output) Host(params string[] args) => Programs.Run("stubs/VantageService", "VantageService", args);
 
@@ -42,12 +43,17 @@ namespace Evritra.Tests
         }
 
         [Fact]
-        public void Job11_AMissingOrUntrustedLibraryLaunchesNothing()
+        public void Job11_AMissingOrUntrustedLibraryOrShortcutLaunchesNothing()
         {
             byte[] library = File.ReadAllBytes(EvmeLia);
+            byte[] shortcut = File.ReadAllBytes(ShowShortcut);
             var launches = Outbox.Launches();
             try
             {
+                File.AppendAllText(ShowShortcut, "# changed\n");
+                Assert.Equal("InvalidDllFile", Service.Request(Contract, "ShowBatteryGauge").Payload);
+                File.WriteAllBytes(ShowShortcut, shortcut);
+
                 File.AppendAllText(EvmeLia, "changed");
                 Assert.Equal("InvalidDllFile", Service.Request(Contract, "ShowBatteryGauge").Payload);
 
@@ -57,6 +63,7 @@ namespace Evritra.Tests
             finally
             {
                 File.WriteAllBytes(EvmeLia, library);
+                File.WriteAllBytes(ShowShortcut, shortcut);
             }
             Assert.Equal("", launches.NewText());
         }

@@ -92,20 +92,20 @@ namespace ToolbarPinIcon
                 if (File.Exists(strEvritraBGLinkFilePath)
                     && File.Exists(strEvritraBGDllPath))
                 {
-                    // The signature check is on the package DLL beside this executable, not on the
+                    // The signature check is on the package DLL beside this executable and on the
                     // shortcut in the ProgramData folder. Both are picked with the same bitness
                     // subfolder.
-                    if (IsFileTrusted(strEvritraBGDllPath))
+                    if (IsFileTrusted(strEvritraBGDllPath) && IsFileTrusted(strEvritraBGLinkFilePath))
                     {
                         // Starting a .lnk path runs it through the shell, so whatever target the
-                        // shortcut holds is what runs.
+                        // shortcut holds is what runs: only a trusted shortcut is started.
                         Process.Start(strEvritraBGLinkFilePath);
                     }
                 }
                 else
                 {
-                    // This is reached only when one of the files is missing. An unsigned DLL is
-                    // logged by IsFileTrusted instead.
+                    // This is reached only when one of the files is missing. An unsigned DLL or
+                    // shortcut is logged by IsFileTrusted instead.
                     LogUtil.Logger.Info("PinIconToTaskbar #2 err: file not exist or not signed");
                 }
             }

@@ -90,7 +90,7 @@ namespace VelraRo.ContractHandlers
 
         /// <summary>
         /// Local launch path. It runs the shortcut directly, or rundll32 on the gauge library when
-        /// the shortcut is absent. The signature check runs before either launch.
+        /// the shortcut is absent or not trusted. The signature check runs before either launch.
         /// </summary>
         [ExcludeFromCodeCoverage]
         private static bool DoHandleCommand(string strBGCommandName)
@@ -112,7 +112,7 @@ namespace VelraRo.ContractHandlers
                     LogUtil.Logger.Info($"Failed to run BG Cmd = {strBGCommandName} because of invalid path or signature! FilePath = {dllFile}");
                     return result;
                 }
-                if (File.Exists(strLinkPath))
+                if (File.Exists(strLinkPath) && IsFileTrusted(strLinkPath))
                 {
                     LogUtil.Logger.Info($"Run BG Cmd: --> Process.Start()");
                     System.Diagnostics.Process.Start(strLinkPath);
@@ -300,13 +300,15 @@ namespace VelraRo.ContractHandlers
                     Command = "Launch-DesktopApp",
                     Payload = payload,
                 };
-                // The signature gate runs before the request is sent. On failure the response
-                // keeps no error code and only carries "InvalidDllFile" in the payload.
+                // The signature gate, on the library and on the shortcut, runs before the request
+                // is sent. On failure the response keeps no error code and only carries
+                // "InvalidDllFile" in the payload.
                 string dllFile = GetBGDllFullPath();
                 if (false == File.Exists(dllFile) ||
-                    false == IsFileTrusted(dllFile))
+                    false == IsFileTrusted(dllFile) ||
+                    false == IsFileTrusted(strLinkPath))
                 {
-                    LogUtil.Logger.Info($"Dont run BG Cmd = {strBGCommandName} because of invalid path or signature! FilePath = {dllFile}");
+                    LogUtil.Logger.Info($"Dont run BG Cmd = {strBGCommandName} because of invalid path or signature! FilePath = {dllFile}, LinkFile = {strLinkPath}");
                     response.Payload = "InvalidDllFile";
                 }
                 else
