@@ -62,13 +62,14 @@ namespace Evritra.Tests
             string log = _log.NewText();
             Assert.Contains("PreviousVersion = [1.0.0.0]", log);
             Assert.Contains("-File " + CommonData + @"\Evritra\Vantage\Addins\VelraRo\1.0.0.0\Install.ps1", log);
+            // No PowerShell at the Windows path here: the failed start is recorded.
             Assert.Contains(@"failed to create process for [\system32\WindowsPowerShell\v1.0\powershell.exe]", log);
-            Assert.Equal("true", Flag("AddinInstallerRunSuccess"));
+            Assert.Equal("false", Flag("AddinInstallerRunSuccess"));
             Assert.True(DateTime.Parse(Flag("AddinInstallerTriggerTime")) > DateTime.Now.AddMinutes(-2));
         }
 
         [Fact]
-        public void Job1_AnUntrustedScriptIsNotRunAndTheRunIsStillRecorded()
+        public void Job1_AnUntrustedScriptIsNotRunAndTheFailureIsRecorded()
         {
             Script("Install.ps1", trusted: false);
 
@@ -77,7 +78,7 @@ namespace Evritra.Tests
             string log = _log.NewText();
             Assert.Contains("run script failed! Because file not exist or not signed", log);
             Assert.DoesNotContain("powershell.exe", log);
-            Assert.Equal("true", Flag("AddinInstallerRunSuccess"));
+            Assert.Equal("false", Flag("AddinInstallerRunSuccess"));
         }
 
         [Fact]

@@ -85,9 +85,12 @@ namespace Evritra.Vantage.Installer
 
             string scriptPath = GetPowerShellScriptPath(addinVersion, "Install.ps1");
 
-            // The bool result is discarded, so a missing or untrusted script does not throw and
-            // Install still records success.
-            ExecutePsScript(scriptPath);
+            // A script that is missing, untrusted or could not be started throws, so Install
+            // records failure.
+            if (!ExecutePsScript(scriptPath))
+            {
+                throw new InvalidOperationException("BatteryGauge install script did not run: [" + scriptPath + "]");
+            }
         }
 
         private void UninstallCurrentVersion()
@@ -131,7 +134,10 @@ namespace Evritra.Vantage.Installer
 
             LogUtil.Logger.Info("BatteryGauge Ps script arguments: cmdFileFullPath = [" + cmdFileFullPath + "], cmdLineArg = [" + cmdLineArg + "]");
 
-            LaunchProcess(cmdFileFullPath, cmdLineArg);
+            if (!LaunchProcess(cmdFileFullPath, cmdLineArg))
+            {
+                return false;
+            }
 
             LogUtil.Logger.Info("BatteryGauge: run script file finished! FilePath = [" + strScriptFileName + "]");
 
@@ -145,9 +151,9 @@ namespace Evritra.Vantage.Installer
             string windowsPath = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
 
             // A 32-bit process on 64-bit Windows has system32 redirected to the 32-bit folder, so
-            // Sysnative is used to reach the 64-bit PowerShell; a 64-bit process uses system32
-            // directly.
-            if (!Environment.Is64BitProcess)
+            // Sysnative is used to reach the 64-bit PowerShell; a 64-bit process, or any process
+            // on 32-bit Windows, uses system32 directly.
+            if (!Environment.Is64BitProcess && Environment.Is64BitOperatingSystem)
             {
                 cmdFileFullPath = windowsPath + @"\Sysnative" + PowerShellPartialPath;
             }
@@ -225,7 +231,7 @@ namespace Evritra.Vantage.Installer
             LaunchProcess(strBinaryFilePath, strCmdLineArg);
         }
 
-        private void LaunchProcess(string strExeFullPath, string strCmdLineArg, int nTimeoutMilliSecs = 60000)
+        private bool LaunchProcess(string strExeFullPath, string strCmdLineArg, int nTimeoutMilliSecs = 60000)
         {
             LogUtil.Logger.Info("BatteryGauge: create process for [" + strExeFullPath + "] with args = [" + strCmdLineArg + "]");
 
@@ -240,20 +246,23 @@ namespace Evritra.Vantage.Installer
 
             try
             {
-                Process process = Process.Start(si);
+                using (Process process = Process.Start(si))
+                {
+                    // The wait ends after the timeout even if the process is still running, and its
+                    // exit code is never read, so a script that fails or hangs still counts as
+                    // finished.
+                    process?.WaitForExit(nTimeoutMilliSecs);
 
-                // The wait ends after the timeout even if the process is still running, and its
-                // exit code is never read, so a script that fails or hangs still counts as
-                // finished.
-                process?.WaitForExit(nTimeoutMilliSecs);
-
-                LogUtil.Logger.Info($"BatteryGauge run process finished, PID = [{process?.Id}]. ExePath = [{strExeFullPath}], Args = [{strCmdLineArg}]");
+                    LogUtil.Logger.Info($"BatteryGauge run process finished, PID = [{process?.Id}]. ExePath = [{strExeFullPath}], Args = [{strCmdLineArg}]");
+                }
+                return true;
             }
             catch (Exception ex)
             {
-                // Start failures are logged and swallowed, so callers cannot tell a launched
+                // Start failures are logged and returned as false, so callers can tell a launched
                 // process from a failed one.
                 LogUtil.Logger.Error("BatteryGauge error in: failed to create process for [" + strExeFullPath + "] with args = [" + strCmdLineArg + "], Error Msg = " + ex.Message);
+                return false;
             }
         }
 
