@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using Xunit;
@@ -38,6 +39,31 @@ namespace Evritra.Tests
                 long days = Convert.ToInt64(DateTime.Now.Subtract(new DateTime(2023, 4, 17)).TotalDays);
                 Assert.Equal((1 + days / 30).ToString(), (string)data["BatteryAgeInMonths"]);
                 Assert.Equal(1, Collected());
+            }
+        }
+
+        [Fact]
+        public void Job9_ABatteryWithoutItsFullCapacityDoesNotStopTheOthers()
+        {
+            string file = Path.Combine(DeviceTest.DeviceFolder, "SystemInformation.Battery", "Get-BatteryInformation.json");
+            string batteries = File.ReadAllText(file);
+            try
+            {
+                File.WriteAllText(file, "{\"batteryList\": [{\"batterySlotNumber\": \"0\", \"fullChargeCapacity\": \"\", \"designCapacity\": \"52500\"},"
+                    + " {\"batterySlotNumber\": \"1\", \"fullChargeCapacity\": \"45120\", \"designCapacity\": \"52500\", \"firstUseDate\": \"2023-04-17T00:00:00\"}]}");
+                using (Consent(null))
+                {
+                    var outbox = Outbox.Telemetry();
+
+                    Programs.Run("005_EvritraModern", "IdeaIntelligentCoolingMetrics", "BatteryUsage");
+
+                    Assert.Equal("2-1", (string)Assert.Single(outbox.NewLines())["data"]["SlotNumber"]);
+                    Assert.Equal(1, Collected());
+                }
+            }
+            finally
+            {
+                File.WriteAllText(file, batteries);
             }
         }
 

@@ -110,16 +110,17 @@ namespace Evritra.Modern.Plugins.EvmeLia.IdeaIntelligentCoolingMetrics
 
         /// <summary>
         /// Returns full over design capacity as a percentage with two decimals, e.g. 4500 over 5000
-        /// gives 9000 and "90.00". An empty full capacity converts to 0 and gives "0.00"; a design
-        /// capacity of "0" ends in a division by zero.
+        /// gives 9000 and "90.00". An empty full capacity or a design capacity of "0" gives no
+        /// rate, "".
         /// </summary>
         private string GetRetentionRate(string fullChargeCapacity, string designCapacity)
         {
-            if (designCapacity == null || designCapacity == "") { return ""; }
+            if (designCapacity == null || designCapacity == "" || fullChargeCapacity == null || fullChargeCapacity == "") { return ""; }
 
             const long nRate = 10000;
             long lFullChargeCapacity = Convert.ToInt64(fullChargeCapacity);
             long lDesignCapacity = Convert.ToInt64(designCapacity);
+            if (lDesignCapacity == 0) { return ""; }
             long lRetentionRate = ((long)(0.5 + nRate * (double)(lFullChargeCapacity) / lDesignCapacity));
             return String.Format(@"{0}.{1:D2}", lRetentionRate / 100, lRetentionRate % 100);
         }

@@ -176,7 +176,7 @@ namespace Evritra.Modern.Plugins.EvmeLia.IdeaIntelligentCoolingMetrics
             {
                 strType = "FNQ";
                 RegistryKey info = Registry.CurrentUser;
-                var date = info.OpenSubKey(@"Software\Evritra\BatteryGauge");
+                using (var date = info.OpenSubKey(@"Software\Evritra\BatteryGauge"))
                 if (date != null)
                 {
                     UInt64 itsinit = 0, itsexit = 0;
