@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Threading.Tasks;
 using Evritra.Modern.ImController.ImClient.Models;
 using Microsoft.Win32;
 using PlugIn_Harmony;
@@ -229,6 +231,25 @@ namespace Evritra.Tests
         }
 
         [Fact]
+        public void PluginInvokeEx_AFailedSwitchBackLeavesNoRetryForTheNextCall()
+        {
+            using (new RegistryScope().Set(Registry.CurrentUser, IndexKey, "PluginInvokeIndex", 1, RegistryValueKind.DWord))
+            {
+                ResetRoute();
+                // A broken data file makes the plugin throw on a setter; the broker has no answer
+                // for Get-Nothing, and the plugin is tried again and throws again.
+                string broken = Path.Combine(DeviceFolder, "SystemManagement.Keyboard", "Broken.xml");
+                File.WriteAllText(broken, "<");
+                GlobalVar.PluginInvokeEx("<ContractRequest name='SystemManagement.Keyboard'><Command name='Set-Backlight' requestType=''><Parameter><![CDATA[<KeyboardRequest><Setting key='KeyboardBacklightStatus'>Level_1</Setting></KeyboardRequest>]]></Parameter></Command></ContractRequest>",
+                    "SystemManagement.Keyboard", "Get-Nothing", "", "");
+                File.Delete(broken);
+
+                Assert.StartsWith("<ContractResponse>", GetBacklight());
+                Assert.Equal(1, StoredIndex());
+            }
+        }
+
+        [Fact]
         public void PluginInvokeEx_KeepsTheBrokerWhenNoKeyHoldsTheRoute()
         {
             using (new RegistryScope().Remove(Registry.CurrentUser, IndexKey))
@@ -272,6 +293,31 @@ namespace Evritra.Tests
             finally
             {
                 GlobalVar.machineTypeBrand_ = brand;
+            }
+        }
+
+        [Fact]
+        public void TouchPadManager_AHelperThatNeverSignalsLeavesTheReplyEmpty()
+        {
+            string brand = GlobalVar.machineTypeBrand_;
+            // Under Mono the host program is mono itself: trusted, it is started as the helper,
+            // finds no program "Support" or "State" to run, and exits without signalling.
+            using (new TrustScope().Add(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName))
+            {
+                try
+                {
+                    GlobalVar.machineTypeBrand_ = "Think";
+                    var support = Task.Run(() => new TouchPadManager().isSupportEx());
+                    var state = Task.Run(() => new TouchPadManager().GetTouchPadStatusEx());
+
+                    Assert.True(Task.WaitAll(new Task[] { support, state }, TimeSpan.FromSeconds(90)));
+                    Assert.Equal("", support.Result);
+                    Assert.Equal("", state.Result);
+                }
+                finally
+                {
+                    GlobalVar.machineTypeBrand_ = brand;
+                }
             }
         }
 

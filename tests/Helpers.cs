@@ -105,6 +105,24 @@ namespace Evritra.Tests
         }
     }
 
+    /// <summary>Trusts files through the stand-in signature check's catalog; disposed, the catalog is as it was.</summary>
+    public sealed class TrustScope : IDisposable
+    {
+        private static readonly string Catalog = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Evritra", "TrustCatalog.txt");
+        private readonly string _catalog = File.ReadAllText(Catalog);
+
+        public TrustScope Add(string path)
+        {
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+            {
+                File.AppendAllText(Catalog, BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(path))).Replace("-", "") + "\n");
+            }
+            return this;
+        }
+
+        public void Dispose() => File.WriteAllText(Catalog, _catalog);
+    }
+
     /// <summary>Reads the lines a stand-in outbox got after this object was made.</summary>
     public sealed class Outbox
     {

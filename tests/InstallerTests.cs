@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using Microsoft.Win32;
 using Xunit;
 
@@ -13,30 +12,26 @@ namespace Evritra.Tests
         private const string FlagKey = @"SOFTWARE\Evritra\QuickSetting\1.0.0.0";
         private static readonly string CommonData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
         private static readonly string AddinFolder = Path.Combine(CommonData, "Evritra", "Vantage", "Addins", "VelraRo", "1.0.0.0");
-        private static readonly string Catalog = Path.Combine(CommonData, "Evritra", "TrustCatalog.txt");
-        private readonly string _catalog = File.ReadAllText(Catalog);
+        private readonly TrustScope _trust = new TrustScope();
         private readonly RegistryScope _flags = new RegistryScope()
             .Set(Registry.LocalMachine, FlagKey, "AddinInstallerRunSuccess", null)
             .Set(Registry.LocalMachine, FlagKey, "AddinInstallerTriggerTime", null);
         private readonly Outbox _log = new Outbox("Logs", "VantageService.log");
 
         /// <summary>Writes a script beside the add-in, trusted or not.</summary>
-        private static void Script(string name, bool trusted)
+        private void Script(string name, bool trusted)
         {
             string path = Path.Combine(AddinFolder, name);
             File.WriteAllText(path, "Write-Output " + name);
             if (trusted)
             {
-                using (var sha = SHA256.Create())
-                {
-                    File.AppendAllText(Catalog, BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(path))).Replace("-", "") + "\n");
-                }
+                _trust.Add(path);
             }
         }
 
         public void Dispose()
         {
-            File.WriteAllText(Catalog, _catalog);
+            _trust.Dispose();
             foreach (string script in new[] { "Install.ps1", "Uninstall.ps1" }.Select(s => Path.Combine(AddinFolder, s)))
             {
                 File.Delete(script);

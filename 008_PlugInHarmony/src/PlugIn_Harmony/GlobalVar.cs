@@ -73,6 +73,9 @@ namespace PlugIn_Harmony
                                             string IMCCmdName, string IMCRequestType, string IMCCmdParameter)
         {
             string pluginInvokeRes = "";
+            // The retry flags are for this call alone: one left by an earlier call is cleared.
+            _TryPluginInvokeEx1 = 0;
+            _TryPluginInvokeEx2 = 0;
             if (2 == GetPluginInvokeIndex())
             {
                 pluginInvokeRes = PluginInvokeEx2(IMCContractRequestName, IMCCmdName, IMCRequestType, IMCCmdParameter);
@@ -241,6 +244,8 @@ namespace PlugIn_Harmony
                 }
 
                 object objRes = InfoKey.GetValue("PluginInvokeIndex");
+                InfoKey.Close();
+                Info.Close();
                 if (objRes == null)
                 { 
                      _FunctionInvokeIndex = 2;
@@ -250,8 +255,6 @@ namespace PlugIn_Harmony
                     // A non-numeric stored value throws and falls back to 2.
                     _FunctionInvokeIndex = Convert.ToInt32(objRes.ToString());
                 }
-                InfoKey.Close();
-                Info.Close();
             }
             catch (Exception)
             {

@@ -36,7 +36,7 @@ namespace PlugIn_Harmony.DependDlls
 
         public string isSupportEx()
         {
-            string strInput = "<AudioProfileStateRequest><SettingList ><Setting key='APIFirst'> True </Setting></SettingList ></ AudioProfileStateRequest>";
+            string strInput = "<AudioProfileStateRequest><SettingList ><Setting key='APIFirst'> True </Setting></SettingList ></AudioProfileStateRequest>";
 
             // The broker route gets an empty parameter, so strInput reaches only the plugin route.
             return GlobalVar.PluginInvokeEx("<ContractRequest name='SystemManagement.AudioProfile'>" +
@@ -117,7 +117,7 @@ namespace PlugIn_Harmony.DependDlls
       
         public string GetECourseStatusEx()
         {
-            string strInput = "<AudioProfileStateRequest><SettingList ><Setting key='APIFirst'> True </Setting></SettingList ></ AudioProfileStateRequest>";
+            string strInput = "<AudioProfileStateRequest><SettingList ><Setting key='APIFirst'> True </Setting></SettingList ></AudioProfileStateRequest>";
 
             // The broker route sends no parameter, so the two routes can answer differently.
             return GlobalVar.PluginInvokeEx("<ContractRequest name='SystemManagement.AudioProfile'>" +

@@ -53,9 +53,11 @@ namespace PlugIn_Harmony.DependDlls
                 // Blocks the caller until the retry logic finishes, which can be several sends of
                 // up to 120 seconds each.
                 responseTask.Wait();
-                // Result is null when every try fails, so this throws and the exception message
-                // becomes the return value.
-                resResponse = Serializer.Serialize(responseTask.Result.Task.ContractResponse);
+                // Result is null when every try fails, and the reply then stays "no response".
+                if (responseTask.Result != null)
+                {
+                    resResponse = Serializer.Serialize(responseTask.Result.Task.ContractResponse);
+                }
             }
             catch (Exception e)
             {
@@ -88,7 +90,10 @@ namespace PlugIn_Harmony.DependDlls
             {
                 System.Threading.Tasks.Task<BrokerResponse> responseTask = sender.TryToGetBrokerResponse(contractRequest);
                 responseTask.Wait();
-                resResponse = Serializer.Serialize(responseTask.Result.Task.ContractResponse);
+                if (responseTask.Result != null)
+                {
+                    resResponse = Serializer.Serialize(responseTask.Result.Task.ContractResponse);
+                }
             }
             catch (Exception e)
             {
@@ -145,7 +150,10 @@ namespace PlugIn_Harmony.DependDlls
             {
             System.Threading.Tasks.Task<BrokerResponse> responseTask = sender.TryToGetBrokerResponse(contractRequest);
             responseTask.Wait();
-            resResponse = Serializer.Serialize(responseTask.Result.Task.ContractResponse);
+            if (responseTask.Result != null)
+            {
+                resResponse = Serializer.Serialize(responseTask.Result.Task.ContractResponse);
+            }
             return resResponse;
 
             }

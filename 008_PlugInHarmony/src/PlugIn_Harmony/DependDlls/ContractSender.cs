@@ -40,8 +40,9 @@ namespace PlugIn_Harmony.DependDlls
             BrokerResponseStatus brokerResponseStatus = BrokerResponseStatus.NO_SUPPORT;
 
             BrokerResponse brokerResponse = await PutRequestAsync(contractRequest);
-            // A null reply from PutRequestAsync serializes into text that CheckBrokerResponse
-            // rejects as NO_SUPPORT.
+            // A null reply from PutRequestAsync serializes into empty text, which
+            // CheckBrokerResponse marks EXCEPTION_DATA, so a timeout or a communication error is
+            // tried again.
             string brokerResponseString = Serializer.Serialize(brokerResponse);
             brokerResponseStatus = CheckBrokerResponse(brokerResponseString);
             if (brokerResponseStatus == BrokerResponseStatus.OK)
@@ -116,6 +117,11 @@ namespace PlugIn_Harmony.DependDlls
 
             try
             {
+                if (string.IsNullOrEmpty(xmlString))
+                {
+                    return BrokerResponseStatus.EXCEPTION_DATA;
+                }
+
                 xmldoc.LoadXml(xmlString);
 
                 // An empty document skips every check and keeps NO_SUPPORT.
@@ -129,9 +135,8 @@ namespace PlugIn_Harmony.DependDlls
                         XmlNodeList nodes = node.ChildNodes;
                         if (nodes.Count == 2)
                         {
-                            // The XPath starts with //, so it searches the whole document and not
-                            // only nodes[1].
-                            int code = Convert.ToInt32(nodes[1].SelectSingleNode("//ResultCode").InnerText);
+                            // The BrokerResponse's own ResultCode child, not one in the payload.
+                            int code = Convert.ToInt32(node.SelectSingleNode("ResultCode").InnerText);
                             if (code == 0)
                             {
                                 try

@@ -70,13 +70,13 @@ namespace PlugIn_Harmony.DependDlls
             {
                 handle.Reset();
                 Process.Start(path, "Support");
-                // WaitOne has no timeout, so this blocks until the helper signals. A helper that
-                // exits without signalling hangs the caller.
-                if (handle.WaitOne())
+                // The wait is bounded like the suite's other waits on a launched helper, one
+                // minute, so a helper that exits without signalling leaves the result empty.
+                if (handle.WaitOne(60 * 1000))
                 {
                     // The mapped file is opened only after the signal, so the helper must have
-                    // created it by then. The mapping object itself is not disposed here.
-                    var mmf = MemoryMappedFile.OpenExisting("TouchpadSupportState");
+                    // created it by then.
+                    using (var mmf = MemoryMappedFile.OpenExisting("TouchpadSupportState"))
                     using (MemoryMappedViewStream stream = mmf.CreateViewStream())
                     {
                         BinaryReader reader = new BinaryReader(stream);
@@ -119,9 +119,9 @@ namespace PlugIn_Harmony.DependDlls
             {
                 handle.Reset();
                 Process.Start(path, "State");
-                if (handle.WaitOne())
+                if (handle.WaitOne(60 * 1000))
                 {
-                    var mmf = MemoryMappedFile.OpenExisting("TouchpadState");
+                    using (var mmf = MemoryMappedFile.OpenExisting("TouchpadState"))
                     using (MemoryMappedViewStream stream = mmf.CreateViewStream())
                     {
                         BinaryReader reader = new BinaryReader(stream);

@@ -49,15 +49,15 @@ namespace Evritra.Modern.MetircsLibWrapper
 
         /// <summary>
         /// Returns the two-letter code of the first specific culture whose English region name
-        /// contains the current region's English name; for example, "United States" gives "US".
+        /// is the current region's English name; for example, "United States" gives "US".
         /// </summary>
         private static string GetRegionCodeOfFormat()
         {
             var regionInfos = CultureInfo.GetCultures(CultureTypes.SpecificCultures).
-                              Select(x => new RegionInfo(x.LCID));
+                              Select(x => new RegionInfo(x.Name));
             var currentRegion = RegionInfo.CurrentRegion.EnglishName;
 
-            return regionInfos.FirstOrDefault(region => region.EnglishName.Contains(currentRegion)).TwoLetterISORegionName;
+            return regionInfos.FirstOrDefault(region => region.EnglishName == currentRegion).TwoLetterISORegionName;
         }
     }
 }

@@ -46,7 +46,8 @@ namespace Evritra.Modern.MetircsLibWrapper
 
         /// <summary>
         /// First access creates the logger and starts its worker thread inside the lock, so only
-        /// one worker ever starts, and it uses a token that is never cancelled.
+        /// one worker ever starts, and it uses a token that is never cancelled. The worker is a
+        /// background thread, so it does not keep the process alive.
         /// </summary>
         public static EventLogger Instance
         {
@@ -82,7 +83,8 @@ namespace Evritra.Modern.MetircsLibWrapper
                 _cancellationToken = cancelToken;
                 _workerThread = new Thread(() => LogOnADifferentThread(cancelToken))
                 {
-                    Name = "BatteryGaugeEventLoggerThread"
+                    Name = "BatteryGaugeEventLoggerThread",
+                    IsBackground = true
                 };
                 _workerThread.Start();
                 LogUtil.Logger.Info("EventLogger: Worker start complete");
