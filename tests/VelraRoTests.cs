@@ -55,7 +55,9 @@ namespace Evritra.Tests
                 File.WriteAllBytes(ShowShortcut, shortcut);
 
                 File.AppendAllText(EvmeLia, "changed");
-                Assert.Equal("InvalidDllFile", Service.Request(Contract, "ShowBatteryGauge").Payload);
+                var refused = Service.Request(Contract, "ShowBatteryGauge");
+                Assert.Equal("InvalidDllFile", refused.Payload);
+                Assert.Equal(-1, refused.ErrorCode);
 
                 File.Delete(EvmeLia);
                 Assert.Equal("InvalidDllFile", Service.Request(Contract, "HideBatteryGauge").Payload);

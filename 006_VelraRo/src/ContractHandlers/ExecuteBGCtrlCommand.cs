@@ -301,7 +301,7 @@ namespace VelraRo.ContractHandlers
                     Payload = payload,
                 };
                 // The signature gate, on the library and on the shortcut, runs before the request
-                // is sent. On failure the response keeps no error code and only carries
+                // is sent. On failure the response carries ErrorCode -1, "Failed" and
                 // "InvalidDllFile" in the payload.
                 string dllFile = GetBGDllFullPath();
                 if (false == File.Exists(dllFile) ||
@@ -310,6 +310,8 @@ namespace VelraRo.ContractHandlers
                 {
                     LogUtil.Logger.Info($"Dont run BG Cmd = {strBGCommandName} because of invalid path or signature! FilePath = {dllFile}, LinkFile = {strLinkPath}");
                     response.Payload = "InvalidDllFile";
+                    response.ErrorCode = -1;
+                    response.ErrorDesc = "Failed";
                 }
                 else
                 {

@@ -148,11 +148,13 @@ namespace VelraRo.Util
 
             try
             {
-                System.Diagnostics.Process p = System.Diagnostics.Process.Start(startInfo);
-                // Process.Start can return null, hence the null-conditional wait and PID.
-                p?.WaitForExit(nTimeoutMilliSecs);
+                using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(startInfo))
+                {
+                    // Process.Start can return null, hence the null-conditional wait and PID.
+                    p?.WaitForExit(nTimeoutMilliSecs);
 
-                LogUtil.Logger.Info($"BatteryGauge run process finished, PID = [{p?.Id}]. ExePath = [{strExeFullPath}], Args = [{strCmdLineArg}]");
+                    LogUtil.Logger.Info($"BatteryGauge run process finished, PID = [{p?.Id}]. ExePath = [{strExeFullPath}], Args = [{strCmdLineArg}]");
+                }
             }
             catch (Exception ex)
             {

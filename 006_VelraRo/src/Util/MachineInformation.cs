@@ -53,7 +53,7 @@ namespace VelraRo.Util
 
             // Opens the key writable or creates it; writing HKLM needs administrator or system
             // rights, else an exception goes to the caller's catch.
-            RegistryKey quickSettingKey = localMachine.OpenSubKey(_QuickSettingPath, true) ?? localMachine.CreateSubKey(_QuickSettingPath);
+            using (RegistryKey quickSettingKey = localMachine.OpenSubKey(_QuickSettingPath, true) ?? localMachine.CreateSubKey(_QuickSettingPath))
             if (quickSettingKey != null)
             {
                 LogUtil.Logger.Info("Set basice machine info to HKLM");
@@ -67,7 +67,7 @@ namespace VelraRo.Util
                 quickSettingKey.SetValue("MTM", mtm, RegistryValueKind.String);
                 quickSettingKey.SetValue("Serialnumber", serialnumber, RegistryValueKind.String);
 
-                // The key is closed only when every write succeeds; an exception skips the close.
+                // The key is closed here, or by the using when a write throws.
                 quickSettingKey.Close();
             }
 
@@ -91,11 +91,10 @@ namespace VelraRo.Util
 
         private static string GetRegionCodeOfFormat()
         {
-            var regions = CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(x => new RegionInfo(x.LCID));
+            var regions = CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(x => new RegionInfo(x.Name));
             var currentRegion = RegionInfo.CurrentRegion.EnglishName;
-            // Takes the first specific culture whose region English name contains the current one;
-            // a region name that is a substring of another can match the wrong country.
-            var targetRegion = regions.FirstOrDefault(region => region.EnglishName.Contains(currentRegion));
+            // Takes the first specific culture whose region English name is the current one.
+            var targetRegion = regions.FirstOrDefault(region => region.EnglishName == currentRegion);
 
             // Throws if no culture matched, since FirstOrDefault returns null.
             return targetRegion.TwoLetterISORegionName;
