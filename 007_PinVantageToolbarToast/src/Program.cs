@@ -407,11 +407,12 @@ namespace PinVantageToolbarToast
             }
 
             //FirstRunDate example: 2022-02-21T10:53:13  
-            char[] charSeparators = new char[] { '-', 'T', ':' };
+            char[] charSeparators = new char[] { '-', 'T', ':', '+', '.', 'Z' };
             String[] strSpl = strFirstRunDate.Split(charSeparators);
             // "2022-02-21T10:53:13" splits on '-', 'T' and ':' into six parts: year, month, day,
             // hour, minute, second. A value with fewer parts is treated as an hour past. A value
-            // with extra parts, such as a zone offset, still uses only the first six.
+            // with extra parts, such as a zone offset or fractional seconds (split off at '+',
+            // '.' or 'Z'), still uses only the first six.
             if (strSpl.Length < 6)
             {
                 return true;
