@@ -16,12 +16,11 @@ namespace Evritra.Tests
             Assert.True(File.Exists(plugin.PluginPath));
         }
 
-        [Theory]
-        [InlineData("Keyboard", "DevicePlugin")]                // a part of a contract name matches
-        [InlineData("SystemManagement.Printer", null)]         // no plugin holds it
-        public void GetMatchedPlugin_MatchesContractNamesBySubstring(string contract, string expected)
+        [Fact]
+        public void GetMatchedPlugin_MatchesWholeContractNamesOnly()
         {
-            Assert.Equal(expected, PluginSeeker.GetMatchedPlugin($"<ContractRequest name='{contract}'/>")?.PluginName);
+            // A part of a contract name that a plugin holds matches no plugin.
+            Assert.Null(PluginSeeker.GetMatchedPlugin("<ContractRequest name='Keyboard'/>"));
         }
 
         [Theory]

@@ -26,16 +26,14 @@ namespace IMCSubReader
                 // A missing ContractRequest root leaves root null, and the cast then throws; the
                 // catch below turns that into a logged null result.
                 XmlNode root = xmldoc.SelectSingleNode("ContractRequest");
-                // A missing name attribute yields an empty string, which Contains matches against
-                // every non-null contract.
+                // A missing name attribute yields an empty string, which matches no contract.
                 String contractName = ((XmlElement)root).GetAttribute("name");
                 List<PluginModel> matchedPlugins = imcloader.GetApplicablePluginList();
                 foreach (PluginModel plugin in matchedPlugins)
                 {
-                    // Contains makes this a substring match, and the first plugin in list order
-                    // wins, so a short contract name can select a plugin whose contract only
-                    // includes it.
-                    if (plugin.ContractName != null && plugin.ContractName.Contains(contractName))
+                    // The name must equal one of the plugin's contracts (ContractName joins them
+                    // with ','); the first plugin in list order wins.
+                    if (plugin.ContractName != null && plugin.ContractName.Split(',').Contains(contractName))
                     {
                         return plugin;
                     }
