@@ -297,7 +297,7 @@ namespace Evritra.Tests
         }
 
         [Fact]
-        public void TouchPadManager_AHelperThatNeverSignalsLeavesTheReplyEmpty()
+        public async Task TouchPadManager_AHelperThatNeverSignalsLeavesTheReplyEmpty()
         {
             string brand = GlobalVar.machineTypeBrand_;
             // Under Mono the host program is mono itself: trusted, it is started as the helper,
@@ -310,9 +310,10 @@ namespace Evritra.Tests
                     var support = Task.Run(() => new TouchPadManager().isSupportEx());
                     var state = Task.Run(() => new TouchPadManager().GetTouchPadStatusEx());
 
-                    Assert.True(Task.WaitAll(new Task[] { support, state }, TimeSpan.FromSeconds(90)));
-                    Assert.Equal("", support.Result);
-                    Assert.Equal("", state.Result);
+                    var both = Task.WhenAll(support, state);
+                    Assert.Same(both, await Task.WhenAny(both, Task.Delay(TimeSpan.FromSeconds(90))));
+                    Assert.Equal("", await support);
+                    Assert.Equal("", await state);
                 }
                 finally
                 {
