@@ -7,7 +7,7 @@ using Xunit;
 namespace Evritra.Tests
 {
     /// <summary>005's BatteryUsage: it sleeps 1 to 29 seconds before it starts.</summary>
-    public class MetricsBatteryTests
+    public class MetricsBatteryTests : DeviceTest
     {
         private const string ToastKey = @"Software\Evritra\BatteryGaugeToast";
 
@@ -45,25 +45,17 @@ namespace Evritra.Tests
         [Fact]
         public void Job9_ABatteryWithoutItsFullCapacityDoesNotStopTheOthers()
         {
-            string file = Path.Combine(DeviceTest.DeviceFolder, "SystemInformation.Battery", "Get-BatteryInformation.json");
-            string batteries = File.ReadAllText(file);
-            try
+            File.WriteAllText(Path.Combine(DeviceFolder, "SystemInformation.Battery", "Get-BatteryInformation.json"),
+                "{\"batteryList\": [{\"batterySlotNumber\": \"0\", \"fullChargeCapacity\": \"\", \"designCapacity\": \"52500\"},"
+                + " {\"batterySlotNumber\": \"1\", \"fullChargeCapacity\": \"45120\", \"designCapacity\": \"52500\", \"firstUseDate\": \"2023-04-17T00:00:00\"}]}");
+            using (Consent(null))
             {
-                File.WriteAllText(file, "{\"batteryList\": [{\"batterySlotNumber\": \"0\", \"fullChargeCapacity\": \"\", \"designCapacity\": \"52500\"},"
-                    + " {\"batterySlotNumber\": \"1\", \"fullChargeCapacity\": \"45120\", \"designCapacity\": \"52500\", \"firstUseDate\": \"2023-04-17T00:00:00\"}]}");
-                using (Consent(null))
-                {
-                    var outbox = Outbox.Telemetry();
+                var outbox = Outbox.Telemetry();
 
-                    Programs.Run("005_EvritraModern", "IdeaIntelligentCoolingMetrics", "BatteryUsage");
+                Programs.Run("005_EvritraModern", "IdeaIntelligentCoolingMetrics", "BatteryUsage");
 
-                    Assert.Equal("2-1", (string)Assert.Single(outbox.NewLines())["data"]["SlotNumber"]);
-                    Assert.Equal(1, Collected());
-                }
-            }
-            finally
-            {
-                File.WriteAllText(file, batteries);
+                Assert.Equal("2-1", (string)Assert.Single(outbox.NewLines())["data"]["SlotNumber"]);
+                Assert.Equal(1, Collected());
             }
         }
 
